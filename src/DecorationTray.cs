@@ -169,7 +169,7 @@ namespace App1.Core
             this.sprinklesSoundPlaying = false;
             
             DecorationItem item = i as DecorationItem;
-            item.ChangeState(TrayItemState.Restore);
+            item.ChangeState(TrayItem.TrayItemState.Restore);
 
             this.draggingItem = null;
         }

@@ -400,7 +400,7 @@ namespace App1.Core
 
                 float posY = this.SliceableY;
 
-                this.movementTween = this.Tween(this, new { posY = posY - height }, EasingFuncs.SinEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null,
+                this.movementTween = this.Tween(this, new { SliceableY = posY - height }, EasingFuncs.SinEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null,
                 () =>
                 {
                     this.Dispatch.InFrames((int)((float)duration * 0.6f), () =>
@@ -408,7 +408,7 @@ namespace App1.Core
                         this.gameScene.PlaySFX("sfx.chopping.softthud");
                     });
 
-                    this.movementTween = this.Tween(this, new { posY = posY }, EasingFuncs.BounceEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null, 
+                    this.movementTween = this.Tween(this, new { SliceableY = posY }, EasingFuncs.BounceEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null, 
                     () =>
                     {
                         this.RemoveMovementTween();
@@ -423,7 +423,7 @@ namespace App1.Core
             {
                 this.RemoveMovementTween();
                 
-                Tween moveTween = this.Tween(this, new { posX = moveTo.X, posY = moveTo.Y }, EasingFuncs.SinEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null,
+                Tween moveTween = this.Tween(this, new { SliceableX = moveTo.X, SliceableY = moveTo.Y }, EasingFuncs.SinEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null,
                 () =>
                 {
                     this.RemoveMovementTween();

@@ -512,7 +512,7 @@ namespace App1.Core
             refreshScrollEnabled();
         }
 
-        public void ShowGestureHint(Station.ToolMode mode, bool replace)
+        public void ShowGestureHint(Station.ToolMode mode, bool replace = true)
         {
             if (gestureClip == null || replace)
             {

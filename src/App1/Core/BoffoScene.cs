@@ -46,7 +46,7 @@ namespace App1.Core
             var advDown = labelTitle.Y;
             labelTitle.Y -= 30;
             labelTitle.Alpha = 0;
-            Tween(labelTitle, new {advY = advDown, alpha = 1f}, EasingFuncs.BackEaseOut(30));
+            Tween(labelTitle, new {Y = advDown, alpha = 1f}, EasingFuncs.BackEaseOut(30));
             
             fridge = title["titleFridgeClip"];
 

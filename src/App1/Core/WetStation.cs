@@ -671,7 +671,7 @@ namespace App1.Core
 									var sliceable = new SliceableMulti( looseItem.Sliceable.SourceImage1.Texture, looseItem.Sliceable.SourceImage1, looseItem.Sliceable.SourceImage2 );
 									sliceable.Scale = looseItem.Sliceable.Scale;
 									looseItem.Sliceable.Parent.AddChild( sliceable );
-									var looseItem2 = new LooseItem( gameScene, looseItem.State, sliceable );
+									var looseItem2 = new LooseItem( gameScene, looseItem.State, sliceable, null );
 									var startPos = looseItem.SliceablePosition;
 									looseItem2.SliceablePosition = startPos;
 									looseItem2.MoveLooseItem( MilliMath.Add( startPos, MilliMath.RandomFloat( -15f, 15f ), MilliMath.RandomFloat( -15f, 15f ) ), 8, false );

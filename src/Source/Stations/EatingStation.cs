@@ -241,8 +241,8 @@ namespace App1.Core {
                     changeFoodDragState(FoodDragState.Stationary);
 
                     // Reaction
-                    Boffo.BoffoState reaction = MilliMath.RandomInt(2) == 0 ? Boffo.BoffoState.EatReactionLikes : Boffo.BoffoState.EatReactionAteFood;
-                    if (heatState >= Food.HeatedState.Blue) {
+                    Boffo.BoffoState reaction = MilliMath.RandomInt(2) == 0 ? Boffo.BoffoState.EatReactionLikes : Boffo.BoffoState.EatReactionAteSpinach;
+                    if (heatState >= Food.HeatedState.Hot1) {
                         reaction = Boffo.BoffoState.EatReactionAteHotFood;
                     } else if (percentCooked > 0.85f) {
                         reaction = Boffo.BoffoState.EatReactionDisikes;
@@ -254,7 +254,7 @@ namespace App1.Core {
                     gameScene.Boffo.Eat(
                         Boffo.BoffoState.EatActionChewing,
                         reaction,
-                        resumeCallback:
+                        onComplete:
                         () => {
                             Dispatch.InFrames(200, () => {
                                 blocked = false;
@@ -284,7 +284,7 @@ namespace App1.Core {
         }
 
         bool isMainViewEnabled () {
-            return Activated && Mode == GameMode.MainGameplay && !blocked;
+            return Activated && Mode == ToolMode.None && !blocked;
         }
 
         public override void Update () {

@@ -186,10 +186,10 @@ namespace App1.Core
 				// make sure station is the top most view, by moving it to the end of its parent
 				station.View.Parent.AddChild(station.View);
 				// fade out the middle layer
-				Tween(LayerMiddle, new { AlphaTo = 0f }, EasingFuncs.SinEaseOut(10));
+				Tween(LayerMiddle, new { Alpha = 0f }, EasingFuncs.SinEaseOut(10));
 			} else
 			{
-				Tween(LayerMiddle, new { AlphaTo = 1f }, EasingFuncs.SinEaseIn(15), delay: 5);
+				Tween(LayerMiddle, new { Alpha = 1f }, EasingFuncs.SinEaseIn(15), delay: 5);
 			}
 		}
 

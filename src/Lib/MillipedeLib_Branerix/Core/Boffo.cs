@@ -82,7 +82,7 @@ namespace App1.Core
 		{
 			if (!touchArea.TouchPosition.HasValue) return;
 
-			if (this.gameScene.WorkSpace.ActiveStation != null && this.gameScene.WorkSpace.ActiveStation.Mode == Station.StationMode.Main)
+			if (this.gameScene.WorkSpace.ActiveStation != null && this.gameScene.WorkSpace.ActiveStation.Mode == Station.ToolMode.None)
 			{
 				if (touchArea.TouchPosition.Value.Y < 150)
 				{
