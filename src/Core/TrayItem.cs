@@ -143,7 +143,7 @@ namespace App1.Core
                 {
                     return;
                 }
-                if (-distance.Y * 2 <= Math.Abs(distance.X))
+                if (-distance.Y * 3 <= Math.Abs(distance.X))
                 {
                     // a sideways move scrolls the tray
                     touched = false;
