@@ -1,7 +1,9 @@
 using System;
+using System.Drawing;
 using System.IO;
 using App1.Core;
 using Millipede.Core;
+using TK421;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,6 +15,7 @@ namespace App1.Tests
     public class Play
     {
         readonly StringWriter output = new StringWriter();
+        float fingerX, fingerY;
 
         public Play()
         {
@@ -44,13 +47,29 @@ namespace App1.Tests
         public void Drag(float x1, float y1, float x2, float y2, int steps, bool release = true)
         {
             Engine.TouchDown(x1, y1);
+            fingerX = x1;
+            fingerY = y1;
+            MoveTo(x2, y2, steps);
+            if (release)
+                Engine.TouchUp(x2, y2);
+        }
+
+        // The finger held down moves on, one move a frame.
+        public void MoveTo(float x, float y, int steps)
+        {
+            float x1 = fingerX, y1 = fingerY;
             for (var i = 1; i <= steps; i++)
             {
                 Frames(1);
-                Engine.TouchMove(x1 + (x2 - x1) * i / steps, y1 + (y2 - y1) * i / steps);
+                fingerX = x1 + (x - x1) * i / steps;
+                fingerY = y1 + (y - y1) * i / steps;
+                Engine.TouchMove(fingerX, fingerY);
             }
-            if (release)
-                Engine.TouchUp(x2, y2);
+        }
+
+        public void Release()
+        {
+            Engine.TouchUp(fingerX, fingerY);
         }
 
         // From the intro through the title's Play to the kitchen, with the dry station entered.
@@ -60,6 +79,21 @@ namespace App1.Tests
             Tap(240, 200);
             Frames(260);
             return Game;
+        }
+
+        // The named object on stage ("a/b" for the b inside a) and its centre on screen.
+        public DisplayObject Find(string path)
+        {
+            DisplayObject found = Engine.Graphics.Stage;
+            foreach (var name in path.Split('/'))
+                found = found[name];
+            return found;
+        }
+
+        public PointF OnScreen(string path)
+        {
+            var bounds = Find(path).GetBounds(Engine.Graphics.Stage);
+            return new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
         }
 
         // Taps the right edge and lets the food land in the next station.
