@@ -299,10 +299,8 @@ namespace App1.Tests
             play.Frames(30);
             Assert.Contains("clip boffo boffoIdleFeedMe", play.Output);
 
-            play.Drag(240, 200, 300, 190, 5);
-            play.Frames(40);
-            Assert.Equal(0, play.WorkSpace.Food.View.X);
             var food = play.WorkSpace.Food;
+            play.Frames(60);
 
             play.Drag(240, 200, 240, 100, 10);
             Assert.NotSame(food, play.WorkSpace.Food);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using App1.Core;
@@ -88,6 +89,27 @@ namespace App1.Tests
             foreach (var name in path.Split('/'))
                 found = found[name];
             return found;
+        }
+
+        // Every object of that name on stage, each with its centre on screen.
+        public List<PointF> AllOnScreen(string name)
+        {
+            var found = new List<PointF>();
+            collect(Engine.Graphics.Stage, name, found);
+            return found;
+        }
+
+        void collect(DisplayObject parent, string name, List<PointF> found)
+        {
+            foreach (var child in parent.Children)
+            {
+                if (child.Name == name)
+                {
+                    var bounds = child.GetBounds(Engine.Graphics.Stage);
+                    found.Add(new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2));
+                }
+                collect(child, name, found);
+            }
         }
 
         public PointF OnScreen(string path)
