@@ -38,6 +38,8 @@ namespace App1.Core
         private float itemY;
         private ItemSpacingMethod spacingMethod;
         private Tween slideTween;
+        private float nextItemLeft;
+        private float widestItem;
 
         public Tray(PointF defaultPosition, PointF offStagePosition, SizeF viewSize, float itemSidePadding, float itemSpacing, float itemY, ItemSpacingMethod spacingMethod)
         {
@@ -48,6 +50,7 @@ namespace App1.Core
             this.itemSpacing = itemSpacing;
             this.itemY = itemY;
             this.spacingMethod = spacingMethod;
+            nextItemLeft = itemSidePadding;
 
             TrayItems = new List<TrayItem>();
             ScrollContentParentMasked = new DisplayObject();
@@ -56,6 +59,7 @@ namespace App1.Core
 
             ScrollBehaviour = new ScrollBehaviour(View, new RectangleF(PointF.Empty, viewSize));
             ScrollBehaviour.OnScroll += onScroll;
+            ScrollBehaviour.TouchArea.OnTouchDown += area => scrollAtTouchDown = ScrollBehaviour.Scroll;
             Add(ScrollBehaviour);
         }
 
@@ -74,32 +78,24 @@ namespace App1.Core
 
         public void AddItem(TrayItem item)
         {
-            float left = itemSidePadding;
-            foreach (TrayItem placed in TrayItems)
-            {
-                left += getSlotWidth(placed) + itemSpacing;
-            }
-
             TrayItems.Add(item);
             Add(item);
             ScrollContentParentMasked.AddChild(item.View);
-            item.View.Position = new PointF(left - item.ItemClip.GetBounds(item.View).Left, itemY);
             item.DragStarted += itemDragStarted;
             item.DragEnded += itemDragEnded;
 
-            float contentWidth = left + getSlotWidth(item) + itemSidePadding;
-            ScrollBehaviour.SetExtent(new SizeF(contentWidth, viewSize.Height), viewSize);
-        }
-
-        private float getSlotWidth(TrayItem item)
-        {
-            switch (spacingMethod)
+            // left to right from the side padding; a uniform slot is as wide as the widest item so far
+            RectangleF bounds = item.ItemClip.GetBounds(item.View);
+            float slotWidth = bounds.Width;
+            if (spacingMethod == ItemSpacingMethod.Uniform)
             {
-                case ItemSpacingMethod.Uniform:
-                    return TrayItems.Max(trayItem => trayItem.ItemClip.GetBounds(trayItem.View).Width);
-                default:
-                    return item.ItemClip.GetBounds(item.View).Width;
+                widestItem = Math.Max(widestItem, bounds.Width);
+                slotWidth = widestItem;
             }
+            item.View.Position = new PointF(nextItemLeft + (slotWidth - bounds.Width) / 2 - bounds.Left, itemY);
+            nextItemLeft += slotWidth + itemSpacing;
+
+            ScrollBehaviour.SetExtent(new SizeF(nextItemLeft - itemSpacing + itemSidePadding, viewSize.Height), viewSize);
         }
 
         public void ChangeState(TrayState state)
@@ -151,14 +147,16 @@ namespace App1.Core
             ScrollContentParentMasked.X = behaviour.Scroll.X;
         }
 
-        // while an item is dragged out of the tray, the tray must not scroll with it
+        // while an item is dragged out of the tray, the tray stays where it was when the finger went down
         private bool scrollEnabledBeforeDrag;
+        private PointF scrollAtTouchDown;
 
         private void itemDragStarted(TrayItem item)
         {
             scrollEnabledBeforeDrag = ScrollBehaviour.Enabled;
             ScrollBehaviour.Enabled = false;
             ScrollBehaviour.Reset();
+            ScrollBehaviour.Scroll = scrollAtTouchDown;
         }
 
         private void itemDragEnded(TrayItem item, bool itemEnabled)

@@ -14,8 +14,7 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.Drag(86, 290, 240, 200, 12);
-            play.Frames(40);
+            play.AddTomato();
             return play;
         }
 

@@ -106,8 +106,7 @@ namespace App1.Tests
             var play = new Play();
             play.ToKitchen();
 
-            play.Drag(86, 290, 240, 200, 12);
-            play.Frames(40);
+            play.AddTomato();
             Assert.Single(play.WorkSpace.Food.LooseItems);
             Assert.Contains("sound sfx.chopping.softthud", play.Output);
             Assert.Equal(86, play.OnScreen("ItemTomato").X, 1);
@@ -134,8 +133,7 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.Drag(86, 290, 240, 200, 12);
-            play.Frames(40);
+            play.AddTomato();
 
             play.Tap(90, 200);
             play.Frames(30);
@@ -157,8 +155,7 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.Drag(86, 290, 240, 200, 12);
-            play.Frames(40);
+            play.AddTomato();
             play.Tap(380, 200);
             play.Frames(30);
             Assert.Equal(Station.ToolMode.Grating, play.WorkSpace.DryStation.Mode);
@@ -228,10 +225,8 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.Drag(86, 290, 240, 200, 12);
-            play.Frames(40);
-            play.NextStation();
-            play.NextStation();
+            play.AddTomato();
+            play.NextStation(2);
 
             play.Tap(290, 262);
             play.Frames(30);
@@ -259,9 +254,7 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.NextStation();
-            play.NextStation();
-            play.NextStation();
+            play.NextStation(3);
 
             play.Tap(100, 200);
             play.Frames(60);
@@ -291,10 +284,8 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.Drag(86, 290, 240, 200, 12);
-            play.Frames(40);
-            for (var i = 0; i < 4; i++)
-                play.NextStation();
+            play.AddTomato();
+            play.NextStation(4);
             Assert.Same(play.WorkSpace.EatingStation, play.WorkSpace.ActiveStation);
             play.Frames(30);
             Assert.Contains("clip boffo boffoIdleFeedMe", play.Output);

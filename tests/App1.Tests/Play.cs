@@ -118,11 +118,21 @@ namespace App1.Tests
             return new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
         }
 
-        // Taps the right edge and lets the food land in the next station.
-        public void NextStation()
+        // Drags the tomato from the dry tray onto the chopping board and lets it land.
+        public void AddTomato()
         {
-            Tap(465, 150);
-            Frames(90);
+            Drag(86, 290, 240, 200, 12);
+            Frames(40);
+        }
+
+        // Taps the right edge and lets the food land in the next station, count times.
+        public void NextStation(int count = 1)
+        {
+            for (var i = 0; i < count; i++)
+            {
+                Tap(465, 150);
+                Frames(90);
+            }
         }
     }
 }

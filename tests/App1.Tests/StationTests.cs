@@ -13,8 +13,7 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.NextStation();
-            play.NextStation();
+            play.NextStation(2);
             play.Frames(60);
             var cooking = play.WorkSpace.CookingStation;
 
@@ -46,8 +45,7 @@ namespace App1.Tests
             play.Frames(150);
             play.Drag(food == "fish" ? 429 : 86, 290, 240, 200, 12);
             play.Frames(40);
-            for (var i = 0; i < 4; i++)
-                play.NextStation();
+            play.NextStation(4);
             play.Frames(60);
             if (food == "hot")
             {
@@ -71,10 +69,8 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.Drag(86, 290, 240, 200, 12);
-            play.Frames(40);
-            for (var i = 0; i < 4; i++)
-                play.NextStation();
+            play.AddTomato();
+            play.NextStation(4);
             play.Frames(60);
 
             play.Drag(240, 200, 420, 120, 10);
@@ -90,9 +86,7 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.NextStation();
-            play.NextStation();
-            play.NextStation();
+            play.NextStation(3);
             play.Tap(100, 200);
             play.Frames(60);
 
@@ -132,8 +126,7 @@ namespace App1.Tests
         {
             var play = new Play();
             play.ToKitchen();
-            play.Drag(86, 290, 240, 200, 12);
-            play.Frames(40);
+            play.AddTomato();
             play.NextStation();
             play.Tap(240, 200);
             play.Frames(30);
