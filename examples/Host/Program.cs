@@ -94,7 +94,7 @@ namespace Host
             var shown = true;
             for (var ancestor = displayObject; ancestor != null; ancestor = ancestor.Parent)
                 shown &= ancestor.Visible;
-            var centre = new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
+            var centre = bounds.Center();
             Console.WriteLine("{0}{1} at {2:0} {3:0} size {4:0} {5:0}{6}", indent, displayObject.Name ?? displayObject.GetType().Name,
                 centre.X, centre.Y, bounds.Width, bounds.Height, shown ? "" : " hidden");
             if (subtree)

@@ -82,7 +82,7 @@ namespace App1.Tests
             return Game;
         }
 
-        // The named object on stage ("a/b" for the b inside a) and its centre on screen.
+        // The named object on stage ("a/b" for the b inside a).
         public DisplayObject Find(string path)
         {
             DisplayObject found = Engine.Graphics.Stage;
@@ -104,18 +104,14 @@ namespace App1.Tests
             foreach (var child in parent.Children)
             {
                 if (child.Name == name)
-                {
-                    var bounds = child.GetBounds(Engine.Graphics.Stage);
-                    found.Add(new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2));
-                }
+                    found.Add(child.GetBounds(Engine.Graphics.Stage).Center());
                 collect(child, name, found);
             }
         }
 
         public PointF OnScreen(string path)
         {
-            var bounds = Find(path).GetBounds(Engine.Graphics.Stage);
-            return new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
+            return Find(path).GetBounds(Engine.Graphics.Stage).Center();
         }
 
         // Drags the tomato from the dry tray onto the chopping board and lets it land.

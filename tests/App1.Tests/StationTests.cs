@@ -132,7 +132,7 @@ namespace App1.Tests
             play.Frames(30);
 
             play.Drag(306, 126, 260, 190, 5, false);
-            play.Frames(60);
+            play.Frames(240);
             play.Release();
 
             Assert.Equal(7, play.WorkSpace.Food.LooseItems.Count);
