@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using App1.Core;
 using Xunit;
@@ -148,6 +149,8 @@ namespace App1.Tests
             play.Tap(130, 30);
             Assert.Equal(Station.ToolMode.None, play.WorkSpace.DryStation.Mode);
             Assert.Equal("boffoIdleClap", play.Game.Boffo.AnimationsClip.CurrentLabel);
+            play.Frames(30);
+            Assert.Equal(new PointF(90, 200), play.AllOnScreen("knife").Single());
         }
 
         [Fact]
@@ -166,6 +169,12 @@ namespace App1.Tests
             play.Frames(70);
             play.Drag(200, 160, 230, 170, 30);
             Assert.Contains(play.WorkSpace.Food.LooseItems, item => item.State == LooseItem.FoodState.UncookedMedium);
+
+            play.Tap(130, 30);
+            play.Frames(30);
+            play.Tap(380, 200);
+            play.Frames(30);
+            Assert.Equal(Station.ToolMode.Grating, play.WorkSpace.DryStation.Mode);
         }
 
         [Fact]

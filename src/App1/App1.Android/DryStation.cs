@@ -179,16 +179,19 @@ namespace App1.Core
     private float initRotKnife;
     private PointF initPosKnife;
     private PointF initPosGrater;
+    private ToolMode zoomMode;
     protected override void setZoom(float percent)
     {
       base.setZoom(percent);
-      if(Mode == ToolMode.Cutting)
+      if(Mode != ToolMode.None)
+        zoomMode = Mode;
+      if(zoomMode == ToolMode.Cutting)
       {
         knifeButton.DisplayObject.X = initPosKnife.X + 86*percent;
         knifeButton.DisplayObject.Y = initPosKnife.Y + -06*percent;
         knifeButton.DisplayObject.Rotation = initRotKnife + 0.16f*percent;
       }
-      else if(Mode == ToolMode.Grating)
+      else if(zoomMode == ToolMode.Grating)
       {
         graterButton.DisplayObject.X = initPosGrater.X + -114*percent;
         graterButton.DisplayObject.Y = initPosGrater.Y + -10*percent;
