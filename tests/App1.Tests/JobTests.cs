@@ -215,7 +215,7 @@ namespace App1.Tests
             play.Drag(180, 220, 240, 240, 6);
             Assert.True(play.WorkSpace.Food.LiquidItems[0].mixed > 0);
 
-            play.Tap(434, 220);
+            play.Tap(380, 180);
             Assert.Equal(WetStation.ElectricMixerSpeed.Speed2, play.WorkSpace.WetStation.Speed);
             play.Drag(306, 126, 260, 190, 5, false);
             Assert.Contains("sound sfx.mixing.medium", play.Output);
