@@ -258,7 +258,6 @@ namespace Millipede.Core
             touched = false;
             if (UserScrolling)
             {
-                UserScrolling = false;
                 var min = minimum;
                 target = scroll.Add(velocity.Multiply(FlingDistance));
                 target = new PointF(MilliMath.Clamp(target.X, min.X, 0), MilliMath.Clamp(target.Y, min.Y, 0));
@@ -277,6 +276,8 @@ namespace Millipede.Core
         public override void Update()
         {
             base.Update();
+            if (!touched)
+                UserScrolling = false;
             if (settling)
             {
                 scroll = MilliMath.Lerp(scroll, target, FlingLerp);

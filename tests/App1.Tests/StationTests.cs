@@ -139,7 +139,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void AShortSwipeKeepsTheStationAndAToolModeStopsPaging()
+        public void AShortSwipeOrAnEdgeDragKeepsTheStationAndAToolModeStopsPaging()
         {
             var play = new Play();
             play.ToKitchen();
@@ -161,6 +161,11 @@ namespace App1.Tests
             play.Tap(130, 30);
             play.Frames(30);
             Assert.Equal(1, play.WorkSpace.LayerMiddle.Alpha);
+
+            play.NextStation();
+            play.Drag(20, 250, 20, 150, 10);
+            play.Frames(120);
+            Assert.Same(play.WorkSpace.WetStation, play.WorkSpace.ActiveStation);
         }
     }
 }
