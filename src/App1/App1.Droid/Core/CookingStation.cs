@@ -123,10 +123,9 @@ namespace App1.Core
         {
             base.DeactivateStation();
 
-            gameScene.WorkSpace.Food.LayerMain.MaskObject = null;
-
             if (gameScene.WorkSpace != null && gameScene.WorkSpace.Food != null)
             {
+                gameScene.WorkSpace.Food.LayerMain.MaskObject = null;
                 gameScene.WorkSpace.Food.setHeatBeingApplied(HeatSetting.Off);
                 if (gameScene.WorkSpace.Food.CurrentHeatedState == Food.HeatedState.Burnt)
                     gameScene.Boffo.ForceBurntFoodRecovery();
@@ -243,7 +242,7 @@ namespace App1.Core
                 }
                 else
                 {
-                    if (gameScene.WorkSpace.Food.IsEdible && gameScene.WorkSpace.ActiveStation == this)
+                    if (gameScene.WorkSpace.Food != null && gameScene.WorkSpace.Food.IsEdible && gameScene.WorkSpace.ActiveStation == this)
                     {
                         if (closestHeatSetting == HeatSetting.Heat1)
                             gameScene.PlaySFX("sfx.cooking.sizzle1", 0.3f);
@@ -265,7 +264,7 @@ namespace App1.Core
                         { 
                             flamesFG.GotoAndPlay(closestHeatSetting.ToString().ToLower() + "Loop", -1); 
                         });
-                    if (gameScene.WorkSpace.Food.CurrentHeatedState == Food.HeatedState.Burnt)
+                    if (gameScene.WorkSpace.Food != null && gameScene.WorkSpace.Food.CurrentHeatedState == Food.HeatedState.Burnt)
                         StartSmoke();
                 }
                 if (CurrentHeatSetting >= HeatSetting.Heat3)
