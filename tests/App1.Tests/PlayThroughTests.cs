@@ -5,11 +5,11 @@ using Xunit;
 
 namespace App1.Tests
 {
-    // One test a job (../shared/jobs.md), driven by frames and touches as a player drives the game.
-    public class JobTests
+    // One test for each thing the game lets a player do, driven by frames and touches as a player drives the game.
+    public class PlayThroughTests
     {
         [Fact]
-        public void J1_IntroPlaysThenTheTitleShows()
+        public void IntroPlaysThenTheTitleShows()
         {
             var play = new Play();
             Assert.IsType<IntroScene>(play.App.CurrentScene);
@@ -22,7 +22,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J2_TitleDropsInBoffoIdlesAndPlayOpensTheKitchen()
+        public void TitleDropsInBoffoIdlesAndPlayOpensTheKitchen()
         {
             var play = new Play();
             while (!(play.App.CurrentScene is TitleScene))
@@ -39,7 +39,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J3_ParentsInfoShowsScrollsAndGoesBack()
+        public void ParentsInfoShowsScrollsAndGoesBack()
         {
             var play = new Play();
             play.Frames(130);
@@ -60,7 +60,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J4_KitchenScrollsToTheDryStationRaisesItsTrayAndHomeGoesBack()
+        public void KitchenScrollsToTheDryStationRaisesItsTrayAndHomeGoesBack()
         {
             var play = new Play();
             play.Frames(130);
@@ -79,7 +79,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J5_SwipeAndEdgeTapsMoveFromStationToStation()
+        public void SwipeAndEdgeTapsMoveFromStationToStation()
         {
             var play = new Play();
             play.ToKitchen();
@@ -102,7 +102,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J6_DryIngredientsGoToTheBoardToBoffoOrBack()
+        public void DryIngredientsGoToTheBoardToBoffoOrBack()
         {
             var play = new Play();
             play.ToKitchen();
@@ -130,7 +130,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J7_KnifeCutsTheFoodAndBoffoReactsOnTheWayOut()
+        public void KnifeCutsTheFoodAndBoffoReactsOnTheWayOut()
         {
             var play = new Play();
             play.ToKitchen();
@@ -154,7 +154,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J8_GraterTurnsAWholeItemIntoSixPiecesThenSmallerOnes()
+        public void GraterTurnsAWholeItemIntoSixPiecesThenSmallerOnes()
         {
             var play = new Play();
             play.ToKitchen();
@@ -178,7 +178,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J9_WetIngredientsPourIntoTheBowlOrGoToBoffo()
+        public void WetIngredientsPourIntoTheBowlOrGoToBoffo()
         {
             var play = new Play();
             play.ToKitchen();
@@ -201,7 +201,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J10_MixingStirsTheLiquidRunsTheMixerAndBakesOnLeaving()
+        public void MixingStirsTheLiquidRunsTheMixerAndBakesOnLeaving()
         {
             var play = new Play();
             play.ToKitchen();
@@ -230,7 +230,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J11_TheStoveHeatsAndBurnsTheFoodAndTurnsOffOnLeaving()
+        public void TheStoveHeatsAndBurnsTheFoodAndTurnsOffOnLeaving()
         {
             var play = new Play();
             play.ToKitchen();
@@ -259,7 +259,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J12_SaucesAndShakersDecorateTheFood()
+        public void SaucesAndShakersDecorateTheFood()
         {
             var play = new Play();
             play.ToKitchen();
@@ -289,7 +289,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J13_BoffoEatsTheFoodAndTheKitchenStartsAgain()
+        public void BoffoEatsTheFoodAndTheKitchenStartsAgain()
         {
             var play = new Play();
             play.ToKitchen();
@@ -311,7 +311,7 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void J14_BoffoSleepsAtTheDryStationAndATouchWakesHim()
+        public void BoffoSleepsAtTheDryStationAndATouchWakesHim()
         {
             var play = new Play();
             play.ToKitchen();
