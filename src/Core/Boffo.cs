@@ -452,9 +452,9 @@ namespace App1.Core
 					{
 						if (this.gameScene.WorkSpace != null && this.gameScene.WorkSpace.ActiveStation != null)
 						{
-							Station.StationType workspaceStatinoType = this.gameScene.WorkSpace.ActiveStation.Type;
+							Station.StationType workspaceStationType = this.gameScene.WorkSpace.ActiveStation.Type;
 
-							if (workspaceStatinoType == Station.StationType.Cooking)
+							if (workspaceStationType == Station.StationType.Cooking)
 							{
 								previousHeatSetting = heatSetting;
 
@@ -502,11 +502,11 @@ namespace App1.Core
 
 					if (this.gameScene.WorkSpace != null && this.gameScene.WorkSpace.ActiveStation != null)
 					{
-						var workspaceStatinoType = this.gameScene.WorkSpace.ActiveStation.Type;
+						var workspaceStationType = this.gameScene.WorkSpace.ActiveStation.Type;
 
-						if (workspaceStatinoType != stationType)
+						if (workspaceStationType != stationType)
 						{
-							stationType = workspaceStatinoType;
+							stationType = workspaceStationType;
 
 							heatSetting = CookingStation.HeatSetting.None;
 
@@ -518,7 +518,7 @@ namespace App1.Core
 
 							break;
 						}
-						else if (heatSettingChanged && workspaceStatinoType == Station.StationType.Cooking)
+						else if (heatSettingChanged && workspaceStationType == Station.StationType.Cooking)
 						{
 							break;
 						}

@@ -310,10 +310,10 @@ namespace App1.Core
         {
             base.Update();
 
-            var val = isMainViewEnabled();
-            if (mainViewEnabled != val)
+            var mainViewCheck = isMainViewEnabled();
+            if (mainViewEnabled != mainViewCheck)
             {
-                mainViewEnabled = val;
+                mainViewEnabled = mainViewCheck;
                 refreshButtons();
             }
         }
@@ -389,14 +389,14 @@ namespace App1.Core
         float getClosestHeatSettingX(float x)
         {
             var maxWidthDiff = dragMaxX - dragMinX;
-            var j = (float)getClosestHeatSettingIndex(x) / (TotalHeatSettings - 1);
-            return dragMinX + maxWidthDiff * j;
+            var fraction = (float)getClosestHeatSettingIndex(x) / (TotalHeatSettings - 1);
+            return dragMinX + maxWidthDiff * fraction;
         }
         float getNotchX(HeatSetting heatSetting)
         {
             var maxWidthDiff = dragMaxX - dragMinX;
-            var j = (float)((int)heatSetting - 1) / (TotalHeatSettings - 1);
-            return dragMinX + maxWidthDiff * j;
+            var fraction = (float)((int)heatSetting - 1) / (TotalHeatSettings - 1);
+            return dragMinX + maxWidthDiff * fraction;
         }
         public void StartSmoke()
         {

@@ -215,10 +215,10 @@ namespace App1.Core
     public override void Update()
     {
       base.Update();
-      var mainTemp = isMainViewEnabled();
-      if(mainViewEnabled != mainTemp)
+      var mainViewCheck = isMainViewEnabled();
+      if(mainViewEnabled != mainViewCheck)
       {
-        mainViewEnabled = mainTemp;
+        mainViewEnabled = mainViewCheck;
         refreshButtons();
       }
     }
@@ -226,11 +226,11 @@ namespace App1.Core
     public PlateHitResult HitTestPlate(TrayItem item)
     {
       
-      var temp = item.ItemClip.LocalToGlobal(item.DragOffset);
-      temp = View.GlobalToLocal(temp);
-      temp = temp.Multiply(2);
+      var dragPos = item.ItemClip.LocalToGlobal(item.DragOffset);
+      dragPos = View.GlobalToLocal(dragPos);
+      dragPos = dragPos.Multiply(2);
       var plate = plateButton.DisplayObject.GetBounds(View).ExpandFromCenter(-12f);
-      var pos = new PointF(temp.X - (plate.Center().X - 5), temp.Y - plate.Center().Y);
+      var pos = new PointF(dragPos.X - (plate.Center().X - 5), dragPos.Y - plate.Center().Y);
       float perc = Math.Abs(MilliMath.Dot(new PointF(1, 0), pos.Normalised()));
       float ratio = plate.Width / plate.Height;
       if(pos.Length() < plate.Height + (plate.Width - plate.Height) * ratio * perc*.5f)

@@ -208,10 +208,10 @@ namespace App1.Core
     public override void Update()
     {
       base.Update();
-      var mainTemp = isMainViewEnabled();
-      if(mainViewEnabled != mainTemp)
+      var mainViewCheck = isMainViewEnabled();
+      if(mainViewEnabled != mainViewCheck)
       {
-        mainViewEnabled = mainTemp;
+        mainViewEnabled = mainViewCheck;
         refreshButtons();
       }
     }
@@ -272,8 +272,8 @@ namespace App1.Core
             }
             else
             {
-              bool num = item.BreakDown();
-              if(!num && itemPositions.ContainsKey(item))
+              bool didBreak = item.BreakDown();
+              if(!didBreak && itemPositions.ContainsKey(item))
               {
                 PointF pos = itemPositions[item];
                 item.MoveLooseItem(pos.Add(new PointF(MilliMath.RandomFloat(-15f, 15f), MilliMath.RandomFloat(-15f, 15f))), 8, false);
@@ -325,8 +325,8 @@ namespace App1.Core
       
     private void spawnParticle(PointF pos, PointF direction)
     {
-      int num = 1;
-      for(int i = 0; i < num; i++)
+      int count = 1;
+      for(int i = 0; i < count; i++)
       {
         var particle = graphicsEngine.LibraryManager.LoadFromTemplate("ParticleSlicer");
         particle.Position = pos;
@@ -401,8 +401,8 @@ namespace App1.Core
       var list = gameScene.WorkSpace.Food.LooseItems.ToArray();
       foreach(var item in list)
       {
-        SliceableMulti[] array = null;
-        SliceableMulti[] array2;
+        SliceableMulti[] pieces = null;
+        SliceableMulti[] splitPieces;
         var localStart = item.Sliceable.GlobalToLocal(start);
         var localEnd = item.Sliceable.GlobalToLocal(end);
         var bounds = item.GetSlicableBoundsGlobal();
@@ -411,9 +411,9 @@ namespace App1.Core
           didSomethingInteresting = true;
           if(MilliMath.Area(bounds) > MinAreaToSlice)
           {
-            if((array2 = item.Sliceable.Split(localStart, localEnd)).Length > 1)
+            if((splitPieces = item.Sliceable.Split(localStart, localEnd)).Length > 1)
             {
-              array = array2;
+              pieces = splitPieces;
             }
           }
           else if(itemPositions.ContainsKey(item))
@@ -423,10 +423,10 @@ namespace App1.Core
           }
 
         }
-        if(array != null && array.Length > 0)
+        if(pieces != null && pieces.Length > 0)
         {
-          var sliceable = array[0];
-          var sliceable2 = array[1];
+          var sliceable = pieces[0];
+          var sliceable2 = pieces[1];
 
           item.Sliceable.Parent.AddChild(sliceable);
           item.Sliceable.Parent.AddChild(sliceable2);
@@ -456,15 +456,15 @@ namespace App1.Core
           float oldArea = LooseItem.PolygonArea(item.Sliceable.Vertices);
           float multiplier = 1-MilliMath.Clamp(((oldArea-40)/6000), 0, 1);
           multiplier = multiplier < .15f ? .15f:multiplier;
-          PointF numPos = item.SliceablePosition.Add(delta.Multiply(multiplier));
+          PointF newPos = item.SliceablePosition.Add(delta.Multiply(multiplier));
 
           float oldArea2 = LooseItem.PolygonArea(item.Sliceable.Vertices);
           float multiplier2 = 1-MilliMath.Clamp(((oldArea2-40)/6000), 0, 1);
           multiplier2 = multiplier2 < .15f ? .15f:multiplier2;
-          PointF numPos2 = item.SliceablePosition.Add(delta2.Multiply(multiplier2));
+          PointF newPos2 = item.SliceablePosition.Add(delta2.Multiply(multiplier2));
 
-          looseItem.MoveLooseItem(numPos, 12, true);
-          looseItem2.MoveLooseItem(numPos2, 12, true);
+          looseItem.MoveLooseItem(newPos, 12, true);
+          looseItem2.MoveLooseItem(newPos2, 12, true);
 
           looseItem.SetCookedPercent(item.CookedPercent);
           looseItem2.SetCookedPercent(item.CookedPercent);

@@ -291,9 +291,9 @@ namespace App1.Core {
             base.Update();
 
             // Button positions are not controlled by the stage. We must enable/disable them manually for some stations.
-            bool b = isMainViewEnabled();
-            if (mainViewEnabled != b) {
-                mainViewEnabled = b;
+            bool mainViewCheck = isMainViewEnabled();
+            if (mainViewEnabled != mainViewCheck) {
+                mainViewEnabled = mainViewCheck;
                 refreshButtons();
             }
         }

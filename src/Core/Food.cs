@@ -259,15 +259,15 @@ namespace App1.Core
 			PointF itemClipPosition = dryItem.ItemClip.LocalToGlobal (0f, 0f);
 
 			// uncooked
-			string fileID1 = "Item" + dryItem.Type + "Normal";
-			string fileID2 = "Item" + dryItem.Type + "NormalCooked";
+			string normalTemplate = "Item" + dryItem.Type + "Normal";
+			string normalCookedTemplate = "Item" + dryItem.Type + "NormalCooked";
 
-			DisplayObject normalClip = graphicsEngine.LibraryManager.LoadFromTemplate (fileID1);
+			DisplayObject normalClip = graphicsEngine.LibraryManager.LoadFromTemplate (normalTemplate);
 			normalClip.Name = dryItem.ItemClip.Name;
 			normalClip.Scale = dryItem.ItemClip.Scale;
 			normalClip.Rotation = dryItem.ItemClip.Rotation;
 
-			DisplayObject normalCookedClip = graphicsEngine.LibraryManager.LoadFromTemplate (fileID2);
+			DisplayObject normalCookedClip = graphicsEngine.LibraryManager.LoadFromTemplate (normalCookedTemplate);
 			normalCookedClip.Name = dryItem.ItemClip.Name;
 			normalCookedClip.Scale = dryItem.ItemClip.Scale;
 			normalCookedClip.Rotation = dryItem.ItemClip.Rotation;
@@ -282,15 +282,15 @@ namespace App1.Core
 			sliceableLargeLoose.Scale = dryItem.ItemClip.Scale;
 
 			// chunks
-			string fileID3 = "Item" + dryItem.Type + "Chunk";
-			string fileID4 = "Item" + dryItem.Type + "ChunkCooked";
+			string chunkTemplate = "Item" + dryItem.Type + "Chunk";
+			string chunkCookedTemplate = "Item" + dryItem.Type + "ChunkCooked";
 
-			DisplayObject chunkClip = graphicsEngine.LibraryManager.LoadFromTemplate (fileID3);
+			DisplayObject chunkClip = graphicsEngine.LibraryManager.LoadFromTemplate (chunkTemplate);
 			chunkClip.Name = dryItem.ItemClip.Name;
 			chunkClip.Scale = dryItem.ItemClip.Scale;
 			chunkClip.Rotation = dryItem.ItemClip.Rotation;
 
-			DisplayObject chunkCookedClip = graphicsEngine.LibraryManager.LoadFromTemplate (fileID4);
+			DisplayObject chunkCookedClip = graphicsEngine.LibraryManager.LoadFromTemplate (chunkCookedTemplate);
 			chunkCookedClip.Name = dryItem.ItemClip.Name;
 			chunkCookedClip.Scale = dryItem.ItemClip.Scale;
 			chunkCookedClip.Rotation = dryItem.ItemClip.Rotation;

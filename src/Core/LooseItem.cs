@@ -198,7 +198,7 @@ namespace App1.Core
                 }
                 if (this.SupportsScaling == true)
                 {
-                    this.Sliceable.Scale = this.defaultScale * this.getSaleModForFoodState(state);
+                    this.Sliceable.Scale = this.defaultScale * this.getScaleModForFoodState(state);
                     if (this.SliceableSibling != null)
                     {
                         this.SliceableSibling.Scale = this.Sliceable.Scale;
@@ -242,7 +242,7 @@ namespace App1.Core
             }
         }
 
-        private float getSaleModForFoodState(FoodState state)
+        private float getScaleModForFoodState(FoodState state)
         {
             if (state.ToString().Contains("Medium"))
             {

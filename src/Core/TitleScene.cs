@@ -91,11 +91,11 @@ namespace App1.Core
             
             var sprite = title["boffoTitleSpawnPoint"];
 
-            var sceneboffoAnimation = graphicsEngine.LibraryManager.LoadFromTemplate("BoffoScene");
+            var boffoScene = graphicsEngine.LibraryManager.LoadFromTemplate("BoffoScene");
 
-            var pt = sceneboffoAnimation["boffo"].Position;
+            var pt = boffoScene["boffo"].Position;
             
-            character = sceneboffoAnimation["boffo"] as AnimatedDisplayObject;
+            character = boffoScene["boffo"] as AnimatedDisplayObject;
             View.Add(character);
             character.Position = sprite.Position;
 

@@ -296,11 +296,11 @@ namespace App1.Core
 					gameScene.PlaySFX( "sfx.mixing.button", 1.0f );
 				}
 
-				refreshElectrixMixerSpeedButtons();
+				refreshElectricMixerSpeedButtons();
 			}
 		}
 
-		private void refreshElectrixMixerSpeedButtons()
+		private void refreshElectricMixerSpeedButtons()
 		{
 			List<ElectricMixerSpeed> allSpeeds = new List<ElectricMixerSpeed> ( Enum.GetValues( typeof( ElectricMixerSpeed ) ) as ElectricMixerSpeed[] );
 			allSpeeds.Remove( ElectricMixerSpeed.None );
@@ -737,9 +737,9 @@ namespace App1.Core
 
 		private void RemoveAllMovementTweens()
 		{
-			foreach ( var looseItem1 in gameScene.WorkSpace.Food.LooseItems )
+			foreach ( var looseItem in gameScene.WorkSpace.Food.LooseItems )
 			{
-				looseItem1.RemoveMovementTween();
+				looseItem.RemoveMovementTween();
 			}
 		}
 

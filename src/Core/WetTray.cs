@@ -332,13 +332,13 @@ namespace App1.Core
 			foreach(WetItem itemChecking in shadows.Keys)
 			{
 				DisplayObject shadow = shadows[itemChecking];
-				float itemDift = MilliMath.Length(itemChecking.ItemClip.Position);
+				float distance = MilliMath.Length(itemChecking.ItemClip.Position);
 				if(itemChecking.ItemClip.Parent != itemChecking.View)
 				{
-					itemDift = MilliMath.Length(MilliMath.Subtract(itemChecking.ItemClip.Position, itemChecking.ItemStartPosition));
+					distance = MilliMath.Length(MilliMath.Subtract(itemChecking.ItemClip.Position, itemChecking.ItemStartPosition));
 				}
 
-				float alpha = 1f - MilliMath.Clamp(((itemDift - 0.1f) / 12), 0f, 1f);
+				float alpha = 1f - MilliMath.Clamp(((distance - 0.1f) / 12), 0f, 1f);
 				shadow.Alpha = alpha;
 				shadow.Scale = (0.9f + (0.1f * alpha)) * itemChecking.ItemClip.Scale;
 			}

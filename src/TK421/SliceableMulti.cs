@@ -243,8 +243,8 @@ namespace TK421
 			var c = p1.Y * p2.X - p2.Y * p1.X;
 			var aSqrd = a * a;
 			var bSqrd = b * b;
-			var sqrr_a_plus_b = Math.Sqrt(aSqrd + bSqrd);
-			Func<Vector4, float> dist = p => (float)(((a * p.X) - (b * p.Y) + c) / sqrr_a_plus_b);
+			var abLength = Math.Sqrt(aSqrd + bSqrd);
+			Func<Vector4, float> dist = p => (float)(((a * p.X) - (b * p.Y) + c) / abLength);
 			var distToLine = vertices.Select(t => dist(t)).ToArray();
 
 			var left = new List<List<Vector4>>();
