@@ -80,8 +80,8 @@ namespace App1.Core
             var embersOld = embers.LocalToGlobal(0, 0);
             LayerUpper.AddChild(flamesFG);
             LayerUpper.AddChild(embers);
-            flamesFG.Scale = flamesFG.Scale * (clip.Scale / 1);
-            embers.Scale = embers.Scale * (clip.Scale / 1);
+            flamesFG.Scale = flamesFG.Scale * clip.Scale;
+            embers.Scale = embers.Scale * clip.Scale;
             flamesFG.Position = LayerUpper.GlobalToLocal(flamesFGOld);
             embers.Position = LayerUpper.GlobalToLocal(embersOld);
 
@@ -367,7 +367,6 @@ namespace App1.Core
         {
             if (!touchArea.TouchPosition.HasValue)
                 return;
-            var touchPos = touchArea.TouchPosition.Value;
 
             if (State == SliderState.Stationary || State == SliderState.DragTransition || State == SliderState.TransitionToSetting)
             {

@@ -171,7 +171,7 @@ namespace App1.Core
           PointF global = gameScene.WorkSpace.DecorationLayer.LocalToGlobal(new PointF(0, 0));
           PointF local = gameScene.WorkSpace.Food.LayerLooseItems.GlobalToLocal(global);
 
-          ImageDisplayObject decImage = new ImageDisplayObject((Texture)gameScene.WorkSpace.DecorationLayer.CloneTexture(), new Vector2(local.X * View.Scale, local.Y * View.Scale), size);
+          ImageDisplayObject decImage = new ImageDisplayObject(gameScene.WorkSpace.DecorationLayer.CloneTexture(), new Vector2(local.X * View.Scale, local.Y * View.Scale), size);
 
           SliceableMulti decSlicable = new SliceableMulti(decImage.Texture, decImage, null);
           decSlicable.Name = "Decoration";

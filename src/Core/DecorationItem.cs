@@ -147,7 +147,7 @@ namespace App1.Core
 
         private void animateLiquidParticle(AnimatedDisplayObject particle, RenderTextureDisplayObject decorationLayer)
         {
-            this.Tween(particle, new { scale = MilliMath.RandomFloat(0.75f, 1.0f), alpha = 1.0f }, EasingFuncs.SinEaseOut(10), (RepeatMode.NormalRepeatMode), 0, null, null, () =>
+            this.Tween(particle, new { scale = MilliMath.RandomFloat(0.75f, 1.0f), alpha = 1.0f }, EasingFuncs.SinEaseOut(10), RepeatMode.NormalRepeatMode, 0, null, null, () =>
             {
                 decorationLayer.RenderObjectToTexture(particle);
                 particle.RemoveFromParent();
@@ -174,7 +174,7 @@ namespace App1.Core
             }
 
             this.PreviousScale = this.ItemClip.Scale;
-            this.ScaleTween = this.Tween(this.ItemClip, new { scale = 1.25f }, EasingFuncs.SinEaseInOut(10), (RepeatMode.NormalRepeatMode), 0, null, null);
+            this.ScaleTween = this.Tween(this.ItemClip, new { scale = 1.25f }, EasingFuncs.SinEaseInOut(10), RepeatMode.NormalRepeatMode, 0, null, null);
 
             Console.WriteLine("TOUCH ON : State == " + this.State.ToString());
         }
@@ -191,7 +191,7 @@ namespace App1.Core
                 this.ScaleTween = null;
             }
        
-            this.ScaleTween = this.Tween(this.ItemClip, new { scale = this.PreviousScale }, EasingFuncs.SinEaseInOut(10), (RepeatMode.NormalRepeatMode), 0, null, null);
+            this.ScaleTween = this.Tween(this.ItemClip, new { scale = this.PreviousScale }, EasingFuncs.SinEaseInOut(10), RepeatMode.NormalRepeatMode, 0, null, null);
 
             Console.WriteLine("TOUCH OFF : State == " + this.State.ToString());
         }

@@ -40,7 +40,7 @@ namespace App1.Core
                 item.DragEnded += this.itemDragEnded;
                 this.AddItem(item);
 
-                DisplayObject shadow = (DisplayObject)this.graphicsEngine.LibraryManager.LoadFromTemplate("Item" + item.Type.ToString());
+                DisplayObject shadow = this.graphicsEngine.LibraryManager.LoadFromTemplate("Item" + item.Type.ToString());
                 ImageDisplayObject shadowImage = Food.GetFirstImageDisplayObject(shadow);
                 Shader shader = this.graphicsEngine.EffectManager.LoadEffect("Shader.vsh", "ShaderFillColour.fsh", true);
                 shader.SetUniform("tex0", shadowImage.Texture);
@@ -70,7 +70,7 @@ namespace App1.Core
                 {
                     this.Dispatch.InFrames(index * 15, () =>
                     {
-                        item.Tween(item.ItemClip, new { y = item.ItemClip.Y - 20 }, EasingFuncs.Parabola(40), (RepeatMode.NormalRepeatMode), 0, null, null, () =>
+                        item.Tween(item.ItemClip, new { y = item.ItemClip.Y - 20 }, EasingFuncs.Parabola(40), RepeatMode.NormalRepeatMode, 0, null, null, () =>
                         {
                             item.Enabled = true;
                             if(TrayItems.IndexOf(item) == TrayItems.Count - 1) {

@@ -147,11 +147,11 @@ namespace App1.Core
       {
         if(mode == ToolMode.Cutting)
         {
-          var length = gameScene.PlaySFX("sfx.chopping.knife", 1, 0);
+          gameScene.PlaySFX("sfx.chopping.knife", 1, 0);
         }
         else if(mode == ToolMode.Grating)
         {
-          var length = gameScene.PlaySFX("sfx.chopping.grater", 1, 0);
+          gameScene.PlaySFX("sfx.chopping.grater", 1, 0);
         }
         didSomethingInteresting = false;
         looseItemCount = gameScene.WorkSpace.Food.LooseItems.Count;
@@ -188,7 +188,7 @@ namespace App1.Core
       if(zoomMode == ToolMode.Cutting)
       {
         knifeButton.DisplayObject.X = initPosKnife.X + 86*percent;
-        knifeButton.DisplayObject.Y = initPosKnife.Y + -06*percent;
+        knifeButton.DisplayObject.Y = initPosKnife.Y + -6*percent;
         knifeButton.DisplayObject.Rotation = initRotKnife + 0.16f*percent;
       }
       else if(zoomMode == ToolMode.Grating)
@@ -223,8 +223,7 @@ namespace App1.Core
       {
         fingerDown = true;
         currentTouch = previousTouch = touchArea.TouchPosition.Value;
-        var start = gameScene.LayerTop.LocalToGlobal(currentTouch);
-        startPos = start;
+        startPos = gameScene.LayerTop.LocalToGlobal(currentTouch);
       }      
     }
 
@@ -289,8 +288,7 @@ namespace App1.Core
     {
       fingerDown = false;
 
-      var end = gameScene.LayerTop.LocalToGlobal(currentTouch);
-      endPos = end;
+      endPos = gameScene.LayerTop.LocalToGlobal(currentTouch);
       if(Mode == ToolMode.Cutting)
 
       {
@@ -344,7 +342,7 @@ namespace App1.Core
       });
     }
 
-    private Millipede.Core.Coroutine RecurringGesturePrompt;
+    private Coroutine RecurringGesturePrompt;
     public void RemoveRecurringToolPrompt()
     {
       if(RecurringGesturePrompt == null) return;

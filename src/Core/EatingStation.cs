@@ -11,7 +11,7 @@ namespace App1.Core {
 
         public enum FoodDragState { None, Stationary, Dragging, Transitioning, ExternallyControlled }
 
-        TK421.DisplayObject decorationPlate;
+        DisplayObject     decorationPlate;
         PointF            decorationPlateInitPos;
         TouchArea         stationTouchArea;   
 

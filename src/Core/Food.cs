@@ -185,7 +185,7 @@ namespace App1.Core
 				foreach (LooseItem looseItem in LooseItems)
 					target += looseItem.CookedPercent;
 
-				return target /= LooseItems.Count;
+				return target / LooseItems.Count;
 			}
 		}
 

@@ -108,9 +108,7 @@ namespace App1.Core
 
         public void SetSlicableBounds()
         {
-            RectangleF bounds = this.Sliceable.GetBounds();
-
-            sliceableLocalBounds = bounds;
+            sliceableLocalBounds = this.Sliceable.GetBounds();
         }
 
         public RectangleF GetSlicableBounds()
@@ -335,7 +333,7 @@ namespace App1.Core
                 this,
                 new { cookingMovement = 1.0f },
                 EasingFuncs.SinEaseOut((int)(18.0f * this.wiggleSpeedMod)),
-                (RepeatMode.NormalRepeatMode),
+                RepeatMode.NormalRepeatMode,
                 duration,
                 null, null,
                 () =>
@@ -345,7 +343,7 @@ namespace App1.Core
                             this,
                             new { cookingMovement = 0.0f },
                             EasingFuncs.BounceEaseOut((int)(12.0f * this.wiggleSpeedMod)),
-                            (RepeatMode.NormalRepeatMode),
+                            RepeatMode.NormalRepeatMode,
                             0,
                             null, null,
                             () =>
@@ -400,15 +398,15 @@ namespace App1.Core
 
                 float posY = this.SliceableY;
 
-                this.movementTween = this.Tween(this, new { SliceableY = posY - height }, EasingFuncs.SinEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null,
+                this.movementTween = this.Tween(this, new { SliceableY = posY - height }, EasingFuncs.SinEaseOut(duration), RepeatMode.NormalRepeatMode, 0, null, null,
                 () =>
                 {
-                    this.Dispatch.InFrames((int)((float)duration * 0.6f), () =>
+                    this.Dispatch.InFrames((int)(duration * 0.6f), () =>
                     {
                         this.gameScene.PlaySFX("sfx.chopping.softthud");
                     });
 
-                    this.movementTween = this.Tween(this, new { SliceableY = posY }, EasingFuncs.BounceEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null, 
+                    this.movementTween = this.Tween(this, new { SliceableY = posY }, EasingFuncs.BounceEaseOut(duration), RepeatMode.NormalRepeatMode, 0, null, null, 
                     () =>
                     {
                         this.RemoveMovementTween();
@@ -423,13 +421,11 @@ namespace App1.Core
             {
                 this.RemoveMovementTween();
                 
-                Tween moveTween = this.Tween(this, new { SliceableX = moveTo.X, SliceableY = moveTo.Y }, EasingFuncs.SinEaseOut(duration), (RepeatMode.NormalRepeatMode), 0, null, null,
+                this.movementTween = this.Tween(this, new { SliceableX = moveTo.X, SliceableY = moveTo.Y }, EasingFuncs.SinEaseOut(duration), RepeatMode.NormalRepeatMode, 0, null, null,
                 () =>
                 {
                     this.RemoveMovementTween();
                 });
-
-                this.movementTween = moveTween;
             }            
         }
 

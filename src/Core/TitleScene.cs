@@ -92,8 +92,6 @@ namespace App1.Core
             var sprite = title["boffoTitleSpawnPoint"];
 
             var boffoScene = graphicsEngine.LibraryManager.LoadFromTemplate("BoffoScene");
-
-            var pt = boffoScene["boffo"].Position;
             
             character = boffoScene["boffo"] as AnimatedDisplayObject;
             View.Add(character);

@@ -56,7 +56,7 @@ namespace App1.Core
 		private int looseItemCount;
 		private bool didSomethingInteresting;
 
-		private Millipede.Core.Button mixingBowlButton;
+		private Button mixingBowlButton;
 		private Button electricMixerButton;
 		private Button speedButton1;
 		private Button speedButton2;
@@ -105,7 +105,7 @@ namespace App1.Core
 			// Start the mask off
 			mixingBowlMask = clip[ "mixingBowlMask" ] as ImageDisplayObject;
 			mixingBowlMask.Visible = false;
-			Shader shader = graphicsEngine.EffectManager.LoadEffect( "Shader.vsh", "DiscardShader.fsh", true ) as Shader;
+			Shader shader = graphicsEngine.EffectManager.LoadEffect( "Shader.vsh", "DiscardShader.fsh", true );
 			mixingBowlMask.Shader = shader;
 
 
@@ -313,7 +313,7 @@ namespace App1.Core
 			getSpeedButton( Speed ).SetFrames( 2, 2 );
 		}
 
-		private Millipede.Core.Button getSpeedButton( ElectricMixerSpeed speed )
+		private Button getSpeedButton( ElectricMixerSpeed speed )
 		{
 			switch ( speed )
 			{

@@ -23,7 +23,7 @@ namespace App1.Core
 			this.gameScene = gameScene;
 
 			DisplayObject background = sourceClip["background"];
-			background.ScaleX = (float) (graphicsEngine.Screen.Width + 40) / (float) background.GetBounds(null).Width;
+			background.ScaleX = (graphicsEngine.Screen.Width + 40) / background.GetBounds(null).Width;
 			View.InsertChildAt(background, 0);
 
 			ImageDisplayObject backgroundTextureClip = Food.GetFirstImageDisplayObject(background);

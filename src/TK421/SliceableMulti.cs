@@ -204,10 +204,10 @@ namespace TK421
 			foreach (Vector4 v in Vertices)
 			{
 				var res = Vector4.Transform(v, targetMatrix);
-				left = (float) Math.Min(res.X, left);
-				right = (float) Math.Max(res.X, right);
-				top = (float) Math.Min(res.Y, top);
-				bottom = (float) Math.Max(res.Y, bottom);
+				left = Math.Min(res.X, left);
+				right = Math.Max(res.X, right);
+				top = Math.Min(res.Y, top);
+				bottom = Math.Max(res.Y, bottom);
 			}
 
 			var spriteBounds = new RectangleF(left, top, right - left, bottom - top);
