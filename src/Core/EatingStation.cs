@@ -199,7 +199,7 @@ namespace App1.Core {
                     gameScene.WorkSpace.Food.View.Position = MilliMath.Add(dragStartFood, extraDrag);
 
                     PointF globalToScene = gameScene.View.GlobalToLocal(decorationPlate.LocalToGlobal(touchArea.TouchPosition.Value));
-                    if (globalToScene.Y < 140) {
+                    if (globalToScene.Y < WorkSpace.BenchStartsAtY) {
                         gameScene.Boffo.AddItemOfInterest(gameScene.WorkSpace.Food.View);
                     } else {
                         gameScene.Boffo.RemoveItemOfInterest(gameScene.WorkSpace.Food.View);
@@ -226,7 +226,7 @@ namespace App1.Core {
                 //        After the reaction is done, move view back to the start
 
                 PointF globalToScene = gameScene.View.GlobalToLocal(decorationPlate.LocalToGlobal(touchArea.TouchPosition.Value));
-                if (globalToScene.Y < 140 && gameScene.Boffo.HitTestBoffo(decorationPlate.LocalToGlobal(touchArea.TouchPosition.Value)) == Boffo.BoffoHitResult.HitWithMouthOpen) {
+                if (globalToScene.Y < WorkSpace.BenchStartsAtY && gameScene.Boffo.HitTestBoffo(decorationPlate.LocalToGlobal(touchArea.TouchPosition.Value)) == Boffo.BoffoHitResult.HitWithMouthOpen) {
                     blocked = true;
 
                     // Food

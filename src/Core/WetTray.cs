@@ -107,7 +107,7 @@ namespace App1.Core
 		private void itemDragMoved (TrayItem i)
 		{
 			WetItem wetItem = i as WetItem;
-			if(wetItem.ItemClip.Y < 140)
+			if(wetItem.ItemClip.Y < WorkSpace.BenchStartsAtY)
 			{
 				gameScene.Boffo.AddItemOfInterest(wetItem.View);
 			}
