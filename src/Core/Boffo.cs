@@ -502,6 +502,8 @@ namespace App1.Core
 
 					if (this.gameScene.WorkSpace != null && this.gameScene.WorkSpace.ActiveStation != null)
 					{
+						isToolActive = this.gameScene.WorkSpace.ActiveStation.ToolModeActive;
+
 						var workspaceStationType = this.gameScene.WorkSpace.ActiveStation.Type;
 
 						if (workspaceStationType != stationType)

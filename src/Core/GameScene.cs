@@ -410,6 +410,7 @@ namespace App1.Core
             }
             else
             {
+                removeHomeButtonTween();
                 if (value)
                 {
                     homeButton.DisplayObject.X = -homeButton.DisplayObject.GetBounds().Width;

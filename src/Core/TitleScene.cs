@@ -71,7 +71,7 @@ namespace App1.Core
             bkg.Scale *= 10;
             bkg.Position = new PointF(
                 graphicsEngine.Screen.Width / 2, 
-                graphicsEngine.Screen.Width / 2);
+                graphicsEngine.Screen.Height / 2);
 
             buttonParents = AddButton(title["parentsButtonClip"], b => {
                 Logger.Verbose("title", "parents button clicked");

@@ -28,6 +28,7 @@ namespace App1.Tests
             while (!(play.App.CurrentScene is TitleScene))
                 play.Frames(1);
             Assert.Equal(20, play.Find("titleClip").Y);
+            Assert.Equal(new PointF(240, 160), play.OnScreen("titleBackgroundClip"));
 
             play.Frames(30);
 
@@ -151,6 +152,28 @@ namespace App1.Tests
             Assert.Equal("boffoIdleClap", play.Game.Boffo.AnimationsClip.CurrentLabel);
             play.Frames(30);
             Assert.Equal(new PointF(90, 200), play.AllOnScreen("knife").Single());
+
+            // the knife again before the home button has slid back in: it stays hidden
+            play.Tap(90, 200);
+            play.Frames(30);
+            play.Tap(130, 30);
+            play.Frames(4);
+            var knife = play.AllOnScreen("knife").Single();
+            play.Tap(knife.X, knife.Y);
+            play.Frames(30);
+            Assert.False(play.Find("buttonHomeClip").Visible);
+
+            // a cut, then the knife again while Boffo still reacts: idling on after it, he sleeps without a sound
+            play.Drag(120, 180, 360, 180, 10);
+            play.Tap(130, 30);
+            play.Frames(15);
+            knife = play.AllOnScreen("knife").Single();
+            play.Tap(knife.X, knife.Y);
+            var heard = play.Output.Length;
+            play.Frames(1500);
+            Assert.Equal(Station.ToolMode.Cutting, play.WorkSpace.DryStation.Mode);
+            Assert.Contains("clip boffo boffoIdleSleepLoop", play.Output.Substring(heard));
+            Assert.DoesNotContain("sound sfx.boffo.snore", play.Output.Substring(heard));
         }
 
         [Fact]
