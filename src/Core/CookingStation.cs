@@ -293,7 +293,7 @@ namespace App1.Core
             sliderPromptTween = Tween(slider, new { X = targetPosition }, 30, _ease: EasingFuncs.SinEaseInOut,
                 _onComplete: () =>
                     {
-                        Tween(slider, new { X = returnPosition }, 30, _ease: EasingFuncs.BouncePastEaseOut,
+                        sliderPromptTween = Tween(slider, new { X = returnPosition }, 30, _ease: EasingFuncs.BouncePastEaseOut,
                             _onComplete: () =>
                             {
                                 sliderPromptTween = null;

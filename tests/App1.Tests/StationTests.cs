@@ -14,8 +14,15 @@ namespace App1.Tests
             var play = new Play();
             play.ToKitchen();
             play.NextStation(2);
-            play.Frames(60);
             var cooking = play.WorkSpace.CookingStation;
+
+            // dragged while the slider's nudge swings back, it stays where the finger lets it go
+            play.Frames(5);
+            var slider = play.OnScreen("heatSlider");
+            play.Drag(slider.X, slider.Y, slider.X + 50, 262, 10);
+            play.Frames(60);
+            Assert.Equal(CookingStation.HeatSetting.Heat5, cooking.CurrentHeatSetting);
+            Assert.Equal(50, play.Find("heatSlider").X, 3);
 
             play.Tap(250, 262);
             play.Frames(20);
