@@ -41,9 +41,8 @@ namespace App1.Core
             this.Sliceable = sliceable;
             this.SliceableSibling = sliceableSibling;
 
-            this.defaultScale = sliceable.Scale;
+            this.defaultScale = sliceable.Scale / this.getScaleModForFoodState(state);
 
-            this.State = state;
             this.refreshCookedState();
             this.ChangeFoodState(state);
 

@@ -77,8 +77,17 @@ namespace App1.Tests
             Assert.Equal(scale * 0.66f, item.Sliceable.Scale, 3);
             Assert.False(item.BreakDown());
 
+            // a half cut from it is medium too, and breaks down to the small size
+            play.Tap(90, 200);
+            play.Frames(30);
+            play.Drag(120, 180, 360, 180, 10);
+            item = play.WorkSpace.Food.LooseItems[0];
+            Assert.True(item.HasBeenSliced);
+            Assert.Equal(LooseItem.FoodState.UncookedMedium, item.State);
+
             play.Frames(61);
             Assert.True(item.BreakDown());
+            Assert.Equal(scale * 0.33f, item.Sliceable.Scale, 3);
             play.Frames(61);
             Assert.False(item.BreakDown());
             Assert.Equal(LooseItem.FoodState.UncookedSmall, item.State);
