@@ -328,6 +328,11 @@ namespace App1.Core
 
 				steamEmitters.Add (looseItem, new SteamEmitter (particleEmitter, looseItem));
 
+				if (steamEmitting) {
+					particleEmitter.Start (-1f);
+					refreshHeatedState ();
+				}
+
 				if (AddedLooseItemDelegate != null)
 					AddedLooseItemDelegate (looseItem);
 			}
@@ -458,6 +463,7 @@ namespace App1.Core
 				WetFoodClip.Scale = originalScale;
 
 				LiquidItems.Clear ();
+				liquidFilledLevel = 0f;
 
 				refreshLiquids ();
 			}

@@ -231,6 +231,7 @@ namespace App1.Tests
             play.NextStation();
             play.Drag(46, 290, 240, 200, 10);
             play.Frames(80);
+            var filled = play.WorkSpace.Food.WetFoodClip.Scale;
 
             play.Tap(240, 200);
             play.Frames(30);
@@ -250,6 +251,13 @@ namespace App1.Tests
             play.NextStation();
             Assert.Empty(play.WorkSpace.Food.LiquidItems);
             Assert.Equal("SliceableLiquid", play.WorkSpace.Food.LooseItems.Single().Sliceable.Name);
+
+            // back in the bowl, the next pour fills it from empty again
+            play.Tap(15, 150);
+            play.Frames(90);
+            play.Drag(46, 290, 240, 200, 10);
+            play.Frames(80);
+            Assert.Equal(filled, play.WorkSpace.Food.WetFoodClip.Scale, 3);
         }
 
         [Fact]
