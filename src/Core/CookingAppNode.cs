@@ -79,8 +79,8 @@ namespace App1.Core
 
 				if (audioEngine.Load (audioName, group, false, mode, voiceCount) == null)
 					resourceLoader.LogResource (audioName, "audio");
+				disposeActions.Add (() => audioEngine.ClearSound (audioName));
 			}
-			disposeActions.Add (() => audioEngine.ClearSound (audioName));
 		}
 
 		public void RequireAudio (string[] audioNames, string group = null )
